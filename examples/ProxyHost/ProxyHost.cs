@@ -17,14 +17,14 @@ namespace ProxyHost
     public class ProxyHost : IDisposable
     {
         private readonly string name = "ProxyHost" + Guid.NewGuid().ToString("N");
-        private readonly string scheme;
         private readonly Semaphore semaphore;
         private readonly Mutex mutex;
         private readonly Thread thread;
+        private readonly Binding binding;
+        private readonly string address;
 
         public ProxyHost(string scheme)
         {
-            this.scheme = scheme;
             semaphore = new Semaphore(0, 1, "Global\\se" + name);
             mutex = new Mutex(true, "Global\\mu" + name);
             thread = new Thread(() => ExitCode = RunProxy(name));
@@ -32,21 +32,8 @@ namespace ProxyHost
             thread.Start();
             if (!semaphore.WaitOne(TimeSpan.FromMinutes(2)))
                 throw new TimeoutException("The proxy did not signal that its service is open.");
-        }
-
-        public int ExitCode { get; private set; }
-
-        public static int RunProxy(params string[] args)
-        {
-            string proxy = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PumaOcrProxy.exe");
-            return AppDomain.CreateDomain("PumaOcrProxy").ExecuteAssembly(proxy, args);
-        }
-
-        public void Call(Action<IOcrPuma> call)
-        {
-            Thread.Sleep(200);
             var quotas = new XmlDictionaryReaderQuotas() { MaxStringContentLength = OcrPumaConstans.MaxStringLength };
-            Binding binding = scheme == "net.tcp"
+            binding = scheme == "net.tcp"
                 ? (Binding)new NetTcpBinding(SecurityMode.None)
                 {
                     MaxReceivedMessageSize = OcrPumaConstans.MaxFileSize,
@@ -61,7 +48,21 @@ namespace ProxyHost
                     SendTimeout = OcrPumaConstans.SendTimeout,
                     ReaderQuotas = quotas
                 };
-            var factory = new ChannelFactory<IOcrPuma>(binding, scheme + "://127.0.0.1/FenmeBex/" + name);
+            address = scheme + "://127.0.0.1/FenmeBex/" + name;
+        }
+
+        public int ExitCode { get; private set; }
+
+        public static int RunProxy(params string[] args)
+        {
+            string proxy = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PumaOcrProxy.exe");
+            return AppDomain.CreateDomain("PumaOcrProxy").ExecuteAssembly(proxy, args);
+        }
+
+        public void Call(Action<IOcrPuma> call)
+        {
+            Thread.Sleep(200);
+            var factory = new ChannelFactory<IOcrPuma>(binding, address);
             try
             {
                 call(factory.CreateChannel());
