@@ -61,11 +61,20 @@ namespace ProxyHost
 
         public void Call(Action<IOcrPuma> call)
         {
+            Call<object>(p =>
+            {
+                call(p);
+                return null;
+            });
+        }
+
+        public T Call<T>(Func<IOcrPuma, T> call)
+        {
             Thread.Sleep(200);
             var factory = new ChannelFactory<IOcrPuma>(binding, address);
             try
             {
-                call(factory.CreateChannel());
+                return call(factory.CreateChannel());
             }
             finally
             {
@@ -94,12 +103,10 @@ namespace ProxyHost
                 host.Call(p => p.SetRecognize(int.Parse(args[1]), int.Parse(args[2]), false, false, false));
                 foreach (string image in args.Skip(3))
                 {
-                    string text = null;
+                    string text;
                     using (Stream stream = File.OpenRead(image))
-                        host.Call(p => text = p.Recognize(stream));
-                    if (text == null)
-                        host.Call(p => text = "Not recognized: " + p.GetExceptionMessage());
-                    Console.WriteLine(text);
+                        text = host.Call(p => p.Recognize(stream));
+                    Console.WriteLine(text ?? "Not recognized: " + host.Call(p => p.GetExceptionMessage()));
                 }
             }
             Console.WriteLine("PumaOcrProxy returned " + host.ExitCode);

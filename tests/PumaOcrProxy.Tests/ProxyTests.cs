@@ -7,20 +7,6 @@ namespace PumaOcrProxy.Tests
 {
     public class ProxyTests
     {
-        private static string Recognize(ProxyHost.ProxyHost host, Stream image)
-        {
-            string text = null;
-            host.Call(p => text = p.Recognize(image));
-            return text;
-        }
-
-        private static string GetExceptionMessage(ProxyHost.ProxyHost host)
-        {
-            string message = null;
-            host.Call(p => message = p.GetExceptionMessage());
-            return message;
-        }
-
         private static Stream Draw(string text)
         {
             var stream = new MemoryStream();
@@ -44,7 +30,7 @@ namespace PumaOcrProxy.Tests
             using (var host = new ProxyHost.ProxyHost(scheme))
             {
                 host.Call(p => p.SetRecognize(0, 0, false, false, false));
-                Assert.Equal("Hello proxy world", Recognize(host, Draw("Hello proxy world")).Trim());
+                Assert.Equal("Hello proxy world", host.Call(p => p.Recognize(Draw("Hello proxy world"))).Trim());
             }
         }
 
@@ -53,10 +39,10 @@ namespace PumaOcrProxy.Tests
         {
             using (var host = new ProxyHost.ProxyHost("net.pipe"))
             {
-                Assert.Null(Recognize(host, new MemoryStream(new byte[] { 1, 2, 3 })));
-                Assert.NotEmpty(GetExceptionMessage(host));
-                Assert.Equal("Bold text", Recognize(host, Draw("Bold text")).Trim());
-                Assert.Null(GetExceptionMessage(host));
+                Assert.Null(host.Call(p => p.Recognize(new MemoryStream(new byte[] { 1, 2, 3 }))));
+                Assert.NotEmpty(host.Call(p => p.GetExceptionMessage()));
+                Assert.Equal("Bold text", host.Call(p => p.Recognize(Draw("Bold text"))).Trim());
+                Assert.Null(host.Call(p => p.GetExceptionMessage()));
             }
         }
 
@@ -66,8 +52,8 @@ namespace PumaOcrProxy.Tests
             using (var host = new ProxyHost.ProxyHost("net.tcp"))
             {
                 host.Call(p => p.SetRecognize(0, 1, false, false, false));
-                Assert.Contains("ocrx_word", Recognize(host, Draw("First")));
-                Assert.Contains(">Second<", Recognize(host, Draw("Second")));
+                Assert.Contains("ocrx_word", host.Call(p => p.Recognize(Draw("First"))));
+                Assert.Contains(">Second<", host.Call(p => p.Recognize(Draw("Second"))));
             }
         }
 
