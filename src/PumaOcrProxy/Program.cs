@@ -41,6 +41,7 @@ namespace PumaOcrProxy
                     }, serviceName);
                     srv.AddServiceEndpoint(typeof(IOcrPuma), new NetTcpBinding(SecurityMode.None)
                     {
+                        HostNameComparisonMode = HostNameComparisonMode.Exact,
                         MaxReceivedMessageSize = OcrPumaConstans.MaxFileSize,
                         TransferMode = TransferMode.Streamed,
                         SendTimeout = OcrPumaConstans.SendTimeout,

@@ -59,6 +59,7 @@ namespace PumaOcrProxy
                 }
                 finally
                 {
+                    bmp.Dispose();
                     // A failed delete is ignored so it cannot replace the recognized text or the
                     // real exception.
                     try
