@@ -21,14 +21,14 @@ namespace PumaOcrProxy
         private Boolean IsDetectTables;
         private Boolean IsKeepFormatting;
 
-        public String Recognize(Stream bitmap)
+        public String Recognize(Stream stream)
         {
             // Cleared first so a stale message from an earlier call is never reported after a
             // success.
             exc = null;
             try
             {
-                Bitmap bmp = new Bitmap(bitmap);
+                Bitmap bmp = new Bitmap(stream);
 
                 Puma.Net.PumaPage pumaPage = new Puma.Net.PumaPage(bmp);
                 // Language arrives as an int and is narrowed to short before the enum cast; values
